@@ -3,11 +3,11 @@ namespace System.Reactive.Contrib.Profile.Proxies
     using System.Linq;
     using System.ServiceModel;
     using System.Threading.Tasks;
-    using Contrib.Helpers;
+    using Contrib.Profiling;
     using Contrib.Profile.Contracts;
     
     [ProfileProxy]
-    public class ProfileWcfQueuedProxy : IProfileProxy
+    public partial class ProfileWcfQueuedProxy : IProfileProxy
     {
         static readonly string NAME = typeof (ProfileWcfQueuedProxy).Name;
         const int BUFFER_DURATION_MS = 200;
@@ -76,7 +76,7 @@ namespace System.Reactive.Contrib.Profile.Proxies
                     }
                     catch (Exception err)
                     {
-                        TraceSourceHelper.Error(
+                        TraceSourceProfileHelper.Error(
                             "ProfileWcfQueuedProxy: {0}", err);
                     }
                 });
@@ -90,7 +90,7 @@ namespace System.Reactive.Contrib.Profile.Proxies
                 });
             // The continuation reads tsk.Exception, which keeps a failed ping from surfacing later
             // as an unobserved task exception and halting the .NET 4.0 host.
-            task.ContinueWith(tsk => TraceSourceHelper.Warn(
+            task.ContinueWith(tsk => TraceSourceProfileHelper.Warn(
                 "ProfileWcfQueuedProxy has failed. \r\n {0}\r\n", tsk.Exception),
                 TaskContinuationOptions.OnlyOnFaulted);
             // Without the Sync flag the ping starts on the thread pool and Initialize returns at
@@ -113,6 +113,14 @@ namespace System.Reactive.Contrib.Profile.Proxies
         public string Kind { get; private set; }
 
         /// <summary>
+        /// Send only queues the marble; the batches go out on a background thread.
+        /// </summary>
+        public bool IsAsync
+        {
+            get { return true; }
+        }
+
+        /// <summary>
         /// The finalizer may run on the finalizer thread after these objects are already finalized,
         /// so a failure is logged rather than thrown.
         /// </summary>
@@ -127,7 +135,7 @@ namespace System.Reactive.Contrib.Profile.Proxies
             }
             catch (Exception err)
             {
-                TraceSourceHelper.Error(
+                TraceSourceProfileHelper.Error(
                     "ProfileWcfQueuedProxy: {0}", err);
             }
         }

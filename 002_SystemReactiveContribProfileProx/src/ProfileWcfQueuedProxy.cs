@@ -1,7 +1,7 @@
 using System.Linq;
 using System.Reactive.Contrib.Profile.Contracts;
 using System.Reactive.Contrib.Profile.Proxies;
-using System.Reactive.Contrib.Helpers;
+using System.Reactive.Contrib.Profiling;
 using System.Reactive.Contrib;
 using System.Reactive.Disposables;
 using System.Reactive.Subjects;
@@ -11,15 +11,9 @@ using System;
 
 namespace System.Reactive.Contrib.Profile.Proxies
 {
-    [ProfileProxy]
-    public class ProfileWcfQueuedProxy : IProfileProxy
+    public partial class ProfileWcfQueuedProxy : IProfileProxy
     {
-        public ProfileWcfQueuedProxy()
-        {
-            Kind = ProfileProviderKinds.ServiceQueued.ToString();
-        }
-
-        public void Initialize()
+        public string Initialize()
         {
             // Disposing first lets Initialize be called again without leaving the previous subject
             // and buffer subscription running.
@@ -37,7 +31,7 @@ namespace System.Reactive.Contrib.Profile.Proxies
 
             // Items are grouped into 200 ms windows and each window goes out as one service call,
             // so fifty events within a window cost one round trip.
-            _unsubSubject = _subject.BufferSafe(TimeSpan.FromMilliseconds(BUFFER_DURATION_MS))
+            _unsubSubject = _subject.BufferConcurrent(TimeSpan.FromMilliseconds(BUFFER_DURATION_MS))
                   .Subscribe(items =>
                              {
                                  // A failed send is logged and the batch is dropped; catching here
@@ -48,75 +42,19 @@ namespace System.Reactive.Contrib.Profile.Proxies
                                  }
                                  catch (Exception ex)
                                  {
-                                     TraceSourceHelper.Error("ProfileWcfDiscoveryProxy: {0}", ex);                                 
+                                     TraceSourceProfileHelper.Error("ProfileWcfDiscoveryProxy: {0}", ex);                                 
                                  }                                 
                              });
+            return null;
         }
 
 
         #region InitializeAsync
-        private static readonly string NAME = typeof(ProfileWcfQueuedProxy).Name;
         public void InitializeAsync()
         {
             _proxy.Value.Ping();
         }
 
         #endregion
-
-        public void Send(MarbleBase item)
-        {
-            _subject.OnNext(item);
-        }
-
-        public string Kind { get; private set; }
-
-        /// <summary>
-        /// Finalizer swallows and logs errors, since an exception escaping a finalizer ends the
-        /// process.
-        /// </summary>
-        ~ProfileWcfQueuedProxy()
-        {
-            try
-            {
-                if (_subject != null)
-                    _subject.Dispose();
-
-                if (_unsubSubject != null)
-                    _unsubSubject.Dispose();
-            }
-            catch (Exception ex)
-            {
-                TraceSourceHelper.Error("ProfileWcfQueuedProxy: {0}", ex);
-            }
-        }
-
-        //performance tweaks
-        private const int BUFFER_DURATION_MS = 200;
-        private IDisposable _unsubSubject;
-        /// <summary>
-        /// Field initializer creates a subject so Send works before Initialize runs; Initialize
-        /// disposes it and replaces it with one using more cancelable behaviors.
-        /// </summary>
-        private QueueSubject<MarbleBase> _subject = QueueSubject<MarbleBase>.Create(
-             RxQueueBehaviors.CancelableQueue
-            , 1 /*the width/concurrency*/
-            , NAME);
-        /// <summary>
-        /// The WCF client is created on first use, by Ping or the first batch, not at construction.
-        /// </summary>
-        private Lazy<QueueFactory> _proxy = new Lazy<QueueFactory>(() => new QueueFactory());
-
-        private class QueueFactory : ClientBase<IProfileServiceAdapter>, IProfileServiceAdapter
-        {
-            public void Send(MarbleBase[] item)
-            {
-                Channel.Send(item);
-            }
-
-            public void Ping()
-            {
-                Channel.Ping();
-            }
-        }
     }
 }

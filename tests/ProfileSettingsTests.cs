@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Reactive.Contrib;
+using System.Reactive.Contrib.Profiling;
+using System.Threading;
+using Xunit;
+
+namespace Profiling.Tests
+{
+    public class ProfileSettingsTests
+    {
+        [Fact]
+        public void LoadInfoKeepsTheCallersOrderAndAsyncProxiesGetMarblesFirst()
+        {
+            var sent = new List<string>();
+            var infos = ProfileSettings.Initialize(
+                new FakeProxy("sync", false, sent),
+                new FakeProxy("failing", false, sent) { Fails = true },
+                new FakeProxy("async", true, sent)).Result;
+
+            Assert.Equal(new[] { "sync", "failing", "async" }, infos.Select(info => info.Kind));
+            Assert.Equal(new[] { true, false, true }, infos.Select(info => info.Succeed));
+            string text = ProfileSettings.FormatProxiesInfo(infos);
+            Assert.Contains("sync loaded", text);
+            Assert.Contains("failing cannot load", text);
+
+            ProfileSettings.Send(new MarbleBase { Name = "m" });
+            Assert.Equal(new[] { "async:m", "sync:m" }, sent);
+            Assert.True(RecordingListener.Logged(TraceEventType.Error, "failing cannot send"));
+        }
+
+        [Fact]
+        public void EveryFilterMustAcceptAMarbleUntilTheyAreCleared()
+        {
+            var sent = new List<string>();
+            ProfileSettings.Initialize(new FakeProxy("a", false, sent), new FakeProxy("b", false, sent)).Wait();
+            ProfileSettings.AddFilter((marble, kind) => kind == "a");
+            ProfileSettings.AddFilter((marble, kind) => marble.Name == "x");
+
+            ProfileSettings.Send(new MarbleBase { Name = "x" });
+            ProfileSettings.Send(new MarbleBase { Name = "y" });
+            ProfileSettings.ClearFilters();
+            ProfileSettings.Send(new MarbleBase { Name = "z" });
+
+            Assert.Equal(new[] { "a:x", "a:z", "b:z" }, sent);
+        }
+
+        [Fact]
+        public void SendWithoutProxiesWarns()
+        {
+            ProfileSettings.Initialize().Wait();
+            ProfileSettings.Send(new MarbleBase());
+            Assert.True(RecordingListener.Logged(TraceEventType.Warning, "No proxy found"));
+        }
+
+        [Fact]
+        public void StopwatchesOfAllThreadsShareOneTimeline()
+        {
+            TimeSpan first = SafeStopwatch.Elapsed();
+            Thread.Sleep(50);
+            TimeSpan later = TimeSpan.Zero;
+            var thread = new Thread(() => later = SafeStopwatch.Elapsed());
+            thread.Start();
+            thread.Join();
+            Assert.True(later - first >= TimeSpan.FromMilliseconds(40), first + " then " + later);
+        }
+
+        [Fact]
+        public void TraceHelperWritesEachLevelWithARisingId()
+        {
+            TraceSourceProfileHelper.Info("info {0}", 1);
+            TraceSourceProfileHelper.Warn("warn {0}", 2);
+            TraceSourceProfileHelper.Error("error {0}", 3);
+
+            var events = RecordingListener.Events.Where(e => e.Item3.StartsWith("info 1") || e.Item3.StartsWith("warn 2") || e.Item3.StartsWith("error 3")).ToList();
+            Assert.Equal(new[] { TraceEventType.Information, TraceEventType.Warning, TraceEventType.Error }, events.Select(e => e.Item1).ToArray());
+            Assert.True(events[0].Item2 < events[1].Item2 && events[1].Item2 < events[2].Item2);
+        }
+    }
+}
