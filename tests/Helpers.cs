@@ -45,6 +45,7 @@ namespace Profiling.Tests
         public string Kind { get; }
         public bool IsAsync { get; }
         public bool Fails { get; set; }
+        public readonly List<MarbleBase> Marbles = new List<MarbleBase>();
 
         public string Initialize()
         {
@@ -58,6 +59,7 @@ namespace Profiling.Tests
             if (Fails)
                 throw new InvalidOperationException(Kind + " cannot send");
             _sent.Add(Kind + ":" + item.Name);
+            Marbles.Add(item);
         }
     }
 

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Reactive.Contrib;
 using System.Reactive.Contrib.Profiling;
+using System.Reactive.Linq;
 using System.Threading;
 using Xunit;
 
@@ -53,6 +54,23 @@ namespace Profiling.Tests
             ProfileSettings.Initialize().Wait();
             ProfileSettings.Send(new MarbleBase());
             Assert.True(RecordingListener.Logged(TraceEventType.Warning, "No proxy found"));
+        }
+
+        [Fact]
+        public void ProfileSendsEachNotificationAsAMarbleWhileEnabled()
+        {
+            var proxy = new FakeProxy("p", false, new List<string>());
+            ProfileSettings.Initialize(proxy).Wait();
+            var error = new InvalidOperationException("boom");
+
+            Assert.Equal(new[] { 1, 2 }, Observable.Range(1, 2).Profile("ok").ToEnumerable());
+            Assert.Same(error, Assert.Throws<InvalidOperationException>(() => Observable.Throw<int>(error).Profile("bad").Wait()));
+            ProfileSettings.Enable = false;
+            Observable.Return(3).Profile("off").Wait();
+            ProfileSettings.Enable = true;
+
+            Assert.Equal(new[] { "ok OnNext 1", "ok OnNext 2", "ok OnCompleted ", "bad OnError " + error },
+                proxy.Marbles.Select(marble => marble.Name + " " + marble.Kind + " " + marble.RawValue));
         }
 
         [Fact]

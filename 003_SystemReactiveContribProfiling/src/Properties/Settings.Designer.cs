@@ -27,5 +27,16 @@ namespace System.Reactive.Contrib.Profiling.Properties
                 return ((string)(this["ProxyPluginsFolder"]));
             }
         }
+
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("net.tcp://localhost:8732/ProfileViewer/Probe")]
+        public string DiscoveryProbeAddress
+        {
+            get
+            {
+                return ((string)(this["DiscoveryProbeAddress"]));
+            }
+        }
     }
 }
