@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Reactive.Contrib.Monitoring.Contracts;
 using System.Reactive.Contrib.Monitoring.UI.Contracts;
 using System.Collections.Generic;
+using System.Reactive.Contrib;
 using System.Diagnostics;
 
 namespace Privero.Samples
