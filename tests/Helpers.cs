@@ -33,32 +33,19 @@ namespace Profiling.Tests
 
     class FakeProxy : IProfileProxy
     {
-        readonly List<string> _sent;
-
-        public FakeProxy(string kind, bool isAsync, List<string> sent)
-        {
-            Kind = kind;
-            IsAsync = isAsync;
-            _sent = sent;
-        }
-
-        public string Kind { get; }
-        public bool IsAsync { get; }
+        public string Kind { get; set; }
+        public bool IsAsync { get; set; }
         public bool Fails { get; set; }
+        public List<string> Sent { get; set; }
         public readonly List<MarbleBase> Marbles = new List<MarbleBase>();
 
-        public string Initialize()
-        {
-            if (Fails)
-                throw new InvalidOperationException(Kind + " cannot load");
-            return Kind + " loaded";
-        }
+        public string Initialize() => Fails ? throw new InvalidOperationException(Kind + " cannot load") : Kind + " loaded";
 
         public void Send(MarbleBase item)
         {
             if (Fails)
                 throw new InvalidOperationException(Kind + " cannot send");
-            _sent.Add(Kind + ":" + item.Name);
+            Sent?.Add(Kind + ":" + item.Name);
             Marbles.Add(item);
         }
     }

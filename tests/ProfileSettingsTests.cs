@@ -17,9 +17,9 @@ namespace Profiling.Tests
         {
             var sent = new List<string>();
             var infos = ProfileSettings.Initialize(
-                new FakeProxy("sync", false, sent),
-                new FakeProxy("failing", false, sent) { Fails = true },
-                new FakeProxy("async", true, sent)).Result;
+                new FakeProxy { Kind = "sync", Sent = sent },
+                new FakeProxy { Kind = "failing", Fails = true },
+                new FakeProxy { Kind = "async", IsAsync = true, Sent = sent }).Result;
 
             Assert.Equal(new[] { "sync", "failing", "async" }, infos.Select(info => info.Kind));
             Assert.Equal(new[] { true, false, true }, infos.Select(info => info.Succeed));
@@ -36,7 +36,7 @@ namespace Profiling.Tests
         public void EveryFilterMustAcceptAMarbleUntilTheyAreCleared()
         {
             var sent = new List<string>();
-            ProfileSettings.Initialize(new FakeProxy("a", false, sent), new FakeProxy("b", false, sent)).Wait();
+            ProfileSettings.Initialize(new FakeProxy { Kind = "a", Sent = sent }, new FakeProxy { Kind = "b", Sent = sent }).Wait();
             ProfileSettings.AddFilter((marble, kind) => kind == "a");
             ProfileSettings.AddFilter((marble, kind) => marble.Name == "x");
 
@@ -59,7 +59,7 @@ namespace Profiling.Tests
         [Fact]
         public void ProfileSendsEachNotificationAsAMarbleWhileEnabled()
         {
-            var proxy = new FakeProxy("p", false, new List<string>());
+            var proxy = new FakeProxy();
             ProfileSettings.Initialize(proxy).Wait();
             var error = new InvalidOperationException("boom");
 
@@ -92,7 +92,7 @@ namespace Profiling.Tests
             TraceSourceProfileHelper.Warn("warn {0}", 2);
             TraceSourceProfileHelper.Error("error {0}", 3);
 
-            var events = RecordingListener.Events.Where(e => e.Item3.StartsWith("info 1") || e.Item3.StartsWith("warn 2") || e.Item3.StartsWith("error 3")).ToList();
+            var events = RecordingListener.Events.Where(e => new[] { "info 1", "warn 2", "error 3" }.Contains(e.Item3.Trim())).ToList();
             Assert.Equal(new[] { TraceEventType.Information, TraceEventType.Warning, TraceEventType.Error }, events.Select(e => e.Item1).ToArray());
             Assert.True(events[0].Item2 < events[1].Item2 && events[1].Item2 < events[2].Item2);
         }
