@@ -62,7 +62,9 @@ namespace System.Reactive.Contrib.Profiling.Proxies
                 new NetTcpBinding(SecurityMode.None), new EndpointAddress(Settings.Default.DiscoveryProbeAddress)));
             try
             {
-                return client.Find(new FindCriteria(typeof(IProfileServiceAdapter))).Endpoints.Select(endpoint => endpoint.Address).ToList();
+                var found = client.Find(new FindCriteria(typeof(IProfileServiceAdapter))).Endpoints.Select(endpoint => endpoint.Address).ToList();
+                client.Close();
+                return found;
             }
             catch (Exception err)
             {
