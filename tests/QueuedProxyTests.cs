@@ -64,16 +64,35 @@ namespace Profiling.Tests
         }
 
         [Fact]
-        public void AFailedPingIsOnlyWarned()
+        public void AFailedPingOrSendIsLoggedAndLaterBatchesStillGo()
         {
-            new ProfileWcfQueuedProxy().Initialize(ProfilePluginsInitOptions.Sync);
+            var proxy = new ProfileWcfQueuedProxy();
+            var service = new RecordingService();
+            using (service.Open())
+                proxy.Initialize(ProfilePluginsInitOptions.Sync);
+            proxy.Initialize(ProfilePluginsInitOptions.Sync);
             Assert.True(RecordingListener.Logged(TraceEventType.Warning, "ProfileWcfQueuedProxy has failed"));
+
+            int batches;
+            using (service.Open())
+            {
+                proxy.Send(new MarbleBase { Name = "later" });
+                Assert.Equal("later", Receive(service, 1, out batches).Single().Name);
+            }
+            proxy.Send(new MarbleBase { Name = "unreached" });
+            Assert.True(RecordingListener.Logged(TraceEventType.Error, "ProfileWcfQueuedProxy:"));
+            using (service.Open())
+            {
+                proxy.Send(new MarbleBase { Name = "again" });
+                Assert.Equal("again", Receive(service, 1, out batches).Single().Name);
+            }
         }
 
         [Fact]
         public void AFailedSendIsLoggedAndLaterBatchesStillGo()
         {
             var service = new RecordingService();
+            int batches;
             using (service.Open())
             {
                 ProfileSettings.Initialize(new ProfileWcfQueuedProxy()).Wait();
@@ -81,8 +100,17 @@ namespace Profiling.Tests
                 Assert.True(RecordingListener.Logged(TraceEventType.Error, "FaultException"));
 
                 ProfileSettings.Send(new MarbleBase { Name = "later" });
-                int batches;
                 Assert.Equal("later", Receive(service, 1, out batches).Single().Name);
+            }
+            Func<int, bool> errors = count => SpinWait.SpinUntil(() => RecordingListener.Events.Count(e => e.Item1 == TraceEventType.Error && e.Item3.StartsWith("ProfileWcfDiscoveryProxy:")) >= count, 5000);
+            ProfileSettings.Send(new MarbleBase { Name = "unreached" });
+            Assert.True(errors(2));
+            ProfileSettings.Send(new MarbleBase { Name = "unreached" });
+            Assert.True(errors(3));
+            using (service.Open())
+            {
+                ProfileSettings.Send(new MarbleBase { Name = "again" });
+                Assert.Equal("again", Receive(service, 1, out batches).Single().Name);
             }
         }
     }

@@ -2,6 +2,7 @@ namespace System.Reactive.Contrib.Profile.Proxies
 {
     using System.Linq;
     using System.ServiceModel;
+    using System.Threading;
     using System.Threading.Tasks;
     using Contrib.Profiling;
     using Contrib.Profile.Contracts;
@@ -33,6 +34,18 @@ namespace System.Reactive.Contrib.Profile.Proxies
         /// </summary>
         Lazy<QueueFactory> _proxy
             = new Lazy<QueueFactory>(() => new QueueFactory());
+
+        /// <summary>
+        /// A client whose call failed can stay faulted or broken, so it is aborted and the next
+        /// Send or Ping creates a new one. One still in Created state never got a channel, and
+        /// aborting it would try to create one.
+        /// </summary>
+        void ResetProxy()
+        {
+            var proxy = Interlocked.Exchange(ref _proxy, new Lazy<QueueFactory>(() => new QueueFactory()));
+            if (proxy.IsValueCreated && proxy.Value.State != CommunicationState.Created)
+                proxy.Value.Abort();
+        }
 
         IDisposable _unsubSubject;
 
@@ -78,6 +91,7 @@ namespace System.Reactive.Contrib.Profile.Proxies
                     {
                         TraceSourceProfileHelper.Error(
                             "ProfileWcfQueuedProxy: {0}", err);
+                        ResetProxy();
                     }
                 });
 
@@ -93,9 +107,10 @@ namespace System.Reactive.Contrib.Profile.Proxies
             task.ContinueWith(tsk => TraceSourceProfileHelper.Warn(
                 "ProfileWcfQueuedProxy has failed. \r\n {0}\r\n", tsk.Exception),
                 TaskContinuationOptions.OnlyOnFaulted);
+            task.ContinueWith(tsk => ResetProxy(), TaskContinuationOptions.OnlyOnFaulted);
             // Without the Sync flag the ping starts on the thread pool and Initialize returns at
             // once; with it the ping runs on the calling thread before Initialize returns. Either
-            // way a ping failure only reaches the OnlyOnFaulted warning.
+            // way a ping failure only reaches the OnlyOnFaulted warning and client reset.
             if ((options & ProfilePluginsInitOptions.Sync) == 0)
             {
                 // run asynchronously and do not wait for the result

@@ -43,6 +43,7 @@ namespace System.Reactive.Contrib.Profile.Proxies
                                  catch (Exception ex)
                                  {
                                      TraceSourceProfileHelper.Error("ProfileWcfDiscoveryProxy: {0}", ex);                                 
+                                     ResetProxy();
                                  }                                 
                              });
             return null;
@@ -52,7 +53,15 @@ namespace System.Reactive.Contrib.Profile.Proxies
         #region InitializeAsync
         public void InitializeAsync()
         {
-            _proxy.Value.Ping();
+            try
+            {
+                _proxy.Value.Ping();
+            }
+            catch
+            {
+                ResetProxy();
+                throw;
+            }
         }
 
         #endregion

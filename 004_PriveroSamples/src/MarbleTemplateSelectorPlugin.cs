@@ -20,8 +20,8 @@ namespace Privero.Samples
                 if (stock != null)
                 {
                     // A rise from stock[0] to stock[1], e.g. 10 to 12, picks the up template;
-                    // equal prices pick down. Fewer than two values throws.
-                    if (stock[0] < stock[1])
+                    // equal prices, or a single price, pick down.
+                    if (stock.Count > 1 && stock[0] < stock[1])
                         result = element.FindResource("StockUpTemplate") as DataTemplate;
                     else
                         result = element.FindResource("StockDownTemplate") as DataTemplate;
