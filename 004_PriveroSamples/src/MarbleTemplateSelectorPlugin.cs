@@ -29,7 +29,7 @@ namespace Privero.Samples
                 else
                 {
                     // Values that are not a double list are only traced and get no template.
-                    Trace.WriteLine(item.RawValue.GetType().Name);
+                    Trace.WriteLine(item.RawValue?.GetType().Name);
                 }
             }
             return result;
