@@ -15,8 +15,7 @@ namespace System.Reactive.Contrib.Profiling
 
         public static Task<ProfileProxyLoadInfo[]> Initialize(params IProfileProxy[] proxies)
         {
-            Task<ProfileProxyLoadInfo[]> tasks = InitProxies(proxies);
-            return tasks;
+            return InitProxies(proxies);
         }
 
         private static Task<ProfileProxyLoadInfo[]> InitProxies(IProfileProxy[] injectedProxies)
@@ -29,7 +28,7 @@ namespace System.Reactive.Contrib.Profiling
             }
             // Initialization runs in the background. Send may reach a proxy before its Initialize
             // has finished.
-            var t = Task.Factory.StartNew(() =>
+            return Task.Factory.StartNew(() =>
             {
                 var infos = new List<ProfileProxyLoadInfo>();
                 foreach (IProfileProxy injectedProxy in injectedProxies)
@@ -38,8 +37,7 @@ namespace System.Reactive.Contrib.Profiling
                     infos.Add(info);
                     try
                     {
-                        string initialized = injectedProxy.Initialize();
-                        info.InitInfo = initialized;
+                        info.InitInfo = injectedProxy.Initialize();
                     }
                     catch (Exception exc)
                     {
@@ -50,7 +48,6 @@ namespace System.Reactive.Contrib.Profiling
                 }
                 return infos.ToArray();
             });
-            return t;
         }
 
         public static bool Enable

@@ -17,8 +17,7 @@ namespace System.Reactive.Contrib.Profiling
             DateTimeOffset dateTimeOffset = _stopwatch.Value.Item2;
             // Offsets the thread's start from the shared base time, so values from different
             // threads line up on one timeline.
-            TimeSpan elapsed = dateTimeOffset - _baseTime + stopwatch.Elapsed;
-            return elapsed;
+            return dateTimeOffset - _baseTime + stopwatch.Elapsed;
         }
     }
 }
